@@ -161,7 +161,7 @@ namespace cyvonex
                 }
                 // While the player grid is being loaded, setCell decrements blankCellsRemaining
                 // from 0 for each non-blank square. Adding rows * cols afterwards leaves the true
-                // blank count. The wrong count is then reset to 0.
+                // blank count.
                 for (int i = 0; i < rows; ++i)
                 {
                     for (int j = 0; j < cols; ++j)
@@ -169,7 +169,6 @@ namespace cyvonex
                         this.setCell(i, j, "" + (char)s.ReadByte());
                     }
                 }
-                this.wrongCellsRemaining = 0;
                 this.blankCellsRemaining += rows * cols;
                 this.title = this.ReadClue(s);
                 this.author = this.ReadClue(s);
@@ -230,8 +229,9 @@ namespace cyvonex
         /// </summary>
         public void save(Stream s)
         {
-            StreamWriter w = new StreamWriter(s);
-            w.Write("PRIVILIN by editor@puzzles.example (44 bytes pad)");
+            // Latin-1 writes one byte per char, as the constructor reads them.
+            StreamWriter w = new StreamWriter(s, System.Text.Encoding.GetEncoding(28591));
+            w.Write("PRIVILIN by editor@puzzles.example (44B pad)");
             w.Write((char)this.cols);
             w.Write((char)this.rows);
             for (int i = 0; i < 6; ++i)
