@@ -54,12 +54,10 @@ namespace zenvavex.Tests
             return r;
         }
 
-        public static string Write(string dir, string name, string title, string[] clues)
+        public static void Write(string dir, string name, string title)
         {
-            string path = Path.Combine(dir, name);
-            File.WriteAllBytes(path, Make(Grid, Blank(Grid), title, "By Tester", "(c) Test",
-                clues, "", null));
-            return path;
+            File.WriteAllBytes(Path.Combine(dir, name), Make(Grid, Blank(Grid), title, "By Tester",
+                "(c) Test", Clues, "", null));
         }
     }
 }

@@ -94,8 +94,8 @@ namespace zenvavex.Tests
         public void PickDirectoryListsPuzzlesCheckedAndCancelKeepsTheList()
         {
             string dir = NewDir();
-            PuzFile.Write(dir, "a.puz", "A", PuzFile.Clues);
-            PuzFile.Write(dir, "b.puz", "B", PuzFile.Clues);
+            PuzFile.Write(dir, "a.puz", "A");
+            PuzFile.Write(dir, "b.puz", "B");
             File.WriteAllText(Path.Combine(dir, "notes.txt"), "not a puzzle");
             using (ZenvaVex form = Open(dir))
             {
@@ -104,7 +104,7 @@ namespace zenvavex.Tests
                     list.Items.Cast<FileInfo>().Select(f => f.Name).OrderBy(n => n));
                 Assert.Equal(2, list.CheckedItems.Count);
 
-                PuzFile.Write(dir, "c.puz", "C", PuzFile.Clues);
+                PuzFile.Write(dir, "c.puz", "C");
                 AnswerDialog("Cancel");
                 Field<Button>(form, "button1").PerformClick();
                 Assert.Equal(2, list.Items.Count);
@@ -115,8 +115,8 @@ namespace zenvavex.Tests
         public void CheckAllAndClearAll()
         {
             string dir = NewDir();
-            PuzFile.Write(dir, "a.puz", "A", PuzFile.Clues);
-            PuzFile.Write(dir, "b.puz", "B", PuzFile.Clues);
+            PuzFile.Write(dir, "a.puz", "A");
+            PuzFile.Write(dir, "b.puz", "B");
             using (ZenvaVex form = Open(dir))
             {
                 CheckedListBox list = Field<CheckedListBox>(form, "checkedListBox1");
@@ -132,9 +132,8 @@ namespace zenvavex.Tests
         public void PrintsCheckedPuzzlesTwoToALandscapePage()
         {
             string dir = NewDir();
-            string[] titles = { "Mini One", "Mini Two", "Mini Skip", "Mini Three" };
-            foreach (string title in titles)
-                PuzFile.Write(dir, title.Replace(" ", "") + ".puz", title, PuzFile.Clues);
+            foreach (string title in new[] { "Mini One", "Mini Two", "Mini Skip", "Mini Three" })
+                PuzFile.Write(dir, title + ".puz", title);
             string pdfs = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
             Directory.CreateDirectory(pdfs);
             string[] before = Directory.GetFiles(pdfs, "*.pdf");
@@ -142,8 +141,8 @@ namespace zenvavex.Tests
             using (ZenvaVex form = Open(dir))
             {
                 CheckedListBox list = Field<CheckedListBox>(form, "checkedListBox1");
-                list.SetItemChecked(list.Items.Cast<FileInfo>().ToList().FindIndex(f => f.Name == "MiniSkip.puz"), false);
-                printed = list.CheckedItems.Cast<FileInfo>().Select(f => new cyvonex.puzParser(f.FullName).title).ToArray();
+                list.SetItemChecked(list.Items.Cast<FileInfo>().ToList().FindIndex(f => f.Name == "Mini Skip.puz"), false);
+                printed = list.CheckedItems.Cast<FileInfo>().Select(f => Path.GetFileNameWithoutExtension(f.Name)).ToArray();
                 AnswerDialog("OK");
                 Field<Button>(form, "button2").PerformClick();
             }
