@@ -195,7 +195,7 @@ namespace cyvonex
                 try
                 {
                     // The special-square section is optional. It is read only if 8 more bytes
-                    // exist, and any failure there leaves the flags at 0.
+                    // exist; squares past the end and any failure there leave the flags at 0.
                     for (int i = 0; i < 8; ++i)
                         if (s.ReadByte() < 0) return;
 
@@ -203,7 +203,7 @@ namespace cyvonex
                     {
                         for (int j = 0; j < cols; ++j)
                         {
-                            special[key(i, j)] = s.ReadByte();
+                            special[key(i, j)] = Math.Max(s.ReadByte(), 0);
                         }
                     }
                 }

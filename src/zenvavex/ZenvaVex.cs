@@ -34,6 +34,8 @@ namespace zenvavex
         Brush brushR = new SolidBrush(Color.Red);
         Pen p = new Pen(Color.Black);
         Font fontSmallClueNumbers = new Font("Arial", 5.5f);
+        Font fontTitle = new Font("Georgia", 14f, FontStyle.Bold);
+        Font fontAuthor = new Font("Georgia", 10f, FontStyle.Regular);
 
         public ZenvaVex()
         {
@@ -136,10 +138,10 @@ namespace zenvavex
 
         void PrintHeader(Graphics g)
         {
-            g.DrawString(this.puz.title.Trim(), new Font("Georgia", 14f, FontStyle.Bold),
+            g.DrawString(this.puz.title.Trim(), fontTitle,
                 brushB,
                 0f, 0);
-            g.DrawString(this.puz.author.Trim(), new Font("Georgia", 10f, FontStyle.Regular),
+            g.DrawString(this.puz.author.Trim(), fontAuthor,
                 brushB,
                 0f, 18);
             // Resets the clue cursor for each puzzle; PrintClue moves x and y as columns fill.

@@ -47,6 +47,10 @@ namespace zenvavex.Tests
             p = new puzParser(new MemoryStream(Sample(PuzFile.Blank(PuzFile.Grid), null)));
             AssertSample(p);
             Assert.Equal(0, p.getSpecial(1, 1));
+
+            // A section shorter than the grid circles no square past its end.
+            p = new puzParser(new MemoryStream(Sample(PuzFile.Blank(PuzFile.Grid), new byte[4])));
+            Assert.Equal(0, p.getSpecial(2, 2));
         }
 
         [Fact]
