@@ -86,7 +86,7 @@ namespace zenvavex
             // The second puzzle starts 20 units past the middle of the paper; the first puzzle's
             // clue columns and grid must fit to the left of this.
             halfPageWidth = doc.DefaultPageSettings.PaperSize.Width / 2 + 20;
-            doc.PrintPage += new PrintPageEventHandler(d_PrintPage);
+            doc.PrintPage += new PrintPageEventHandler(doc_PrintPage);
             // The print loop reads the checked list in order from this index, so it must be reset
             // before every print job.
             puzzleIndex = 0;
@@ -106,7 +106,7 @@ namespace zenvavex
         /// Each page prints up to two puzzles. The first is drawn at the page origin and the second
         /// is shifted right by half a page plus one clue column.
         /// </summary>
-        void d_PrintPage(object sender, PrintPageEventArgs e)
+        void doc_PrintPage(object sender, PrintPageEventArgs e)
         {
             Graphics g = e.Graphics;
             // With no puzzle left, the page is left blank and HasMorePages keeps its default of
