@@ -32,7 +32,7 @@ namespace zenvavex
         Brush brushB = new SolidBrush(Color.Black);
         Brush brushW = new SolidBrush(Color.White);
         Brush brushR = new SolidBrush(Color.Red);
-        Pen p = new Pen(Color.Black);
+        Pen pen = new Pen(Color.Black);
         Font fontSmallClueNumbers = new Font("Arial", 5.5f);
         Font fontTitle = new Font("Georgia", 14f, FontStyle.Bold);
         Font fontAuthor = new Font("Georgia", 10f, FontStyle.Regular);
@@ -285,14 +285,14 @@ namespace zenvavex
                         // Bit 0x80 of the special byte marks a circled square.
                         if ((s & 0x80) != 0)
                         {
-                            g.DrawEllipse(p,
+                            g.DrawEllipse(pen,
                                 2 + j * cellSize,
                                 i * cellSize,
                                 cellSize - 1,
                                 cellSize - 1);
                         }
 
-                        g.DrawRectangle(p,
+                        g.DrawRectangle(pen,
                             2 + j * cellSize,
                             i * cellSize,
                             cellSize,
